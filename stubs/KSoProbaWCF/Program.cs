@@ -5,7 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.Threading;
 using Mono.Data.Sqlite;
 
@@ -30,8 +32,23 @@ namespace KSoProbaWCF
             }
 
             host.Open();
+            foreach (ChannelDispatcher despachador in host.ChannelDispatchers) despachador.ErrorHandlers.Add(new Fallas());
             Console.WriteLine("Escuchando en " + punto.Address);
             Thread.Sleep(Timeout.Infinite);
+        }
+    }
+
+    // Mono responde las excepciones con un fallo sin su texto y sin RelatesTo, que el cliente no reconoce:
+    // aqui el fallo lleva el texto de la excepcion y responde al mensaje que lo causo
+    class Fallas : IErrorHandler
+    {
+        public bool HandleError(Exception error) { return true; }
+
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            MessageHeaders entrada = OperationContext.Current.IncomingMessageHeaders;
+            fault = Message.CreateMessage(version, new FaultCode("Sender"), error.Message, entrada.Action);
+            fault.Headers.RelatesTo = entrada.MessageId;
         }
     }
 

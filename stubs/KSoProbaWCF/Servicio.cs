@@ -28,37 +28,29 @@ namespace KSoProbaWCF
         }
 
         /// <summary>
-        /// Ejecuta sql con sus valores: las filas (cada una object[]) si las devuelve, si no {filas cambiadas}
+        /// Ejecuta sql con sus valores: las filas (cada una object[]) si las devuelve, si no {filas cambiadas}.
+        /// Un error de SQLite llega al cliente como fallo con su texto (ver Fallas en Program.cs)
         /// </summary>
         static object[] Ejecutar(string sql, object[] valores)
         {
             lock (Conexion)
+            using (SqliteCommand comando = Conexion.CreateCommand())
             {
-                try
+                comando.CommandText = sql;
+                for (int i = 0; i < valores.Length; i++) comando.Parameters.AddWithValue("@p" + (i + 1), valores[i]);
+
+                using (SqliteDataReader lector = comando.ExecuteReader())
                 {
-                    using (SqliteCommand comando = Conexion.CreateCommand())
+                    if (lector.FieldCount == 0) return new object[] { lector.RecordsAffected };
+
+                    List<object> filas = new List<object>();
+                    while (lector.Read())
                     {
-                        comando.CommandText = sql;
-                        for (int i = 0; i < valores.Length; i++) comando.Parameters.AddWithValue("@p" + (i + 1), valores[i]);
-
-                        using (SqliteDataReader lector = comando.ExecuteReader())
-                        {
-                            if (lector.FieldCount == 0) return new object[] { lector.RecordsAffected };
-
-                            List<object> filas = new List<object>();
-                            while (lector.Read())
-                            {
-                                object[] fila = new object[lector.FieldCount];
-                                for (int i = 0; i < fila.Length; i++) fila[i] = lector.IsDBNull(i) ? null : lector.GetValue(i);
-                                filas.Add(fila);
-                            }
-                            return filas.ToArray();
-                        }
+                        object[] fila = new object[lector.FieldCount];
+                        for (int i = 0; i < fila.Length; i++) fila[i] = lector.IsDBNull(i) ? null : lector.GetValue(i);
+                        filas.Add(fila);
                     }
-                }
-                catch (SqliteException e)
-                {
-                    throw new FaultException(e.Message);
+                    return filas.ToArray();
                 }
             }
         }
@@ -136,7 +128,7 @@ namespace KSoProbaWCF
                 pDataOUT = Ejecutar((string)pDataIN[0], pDataIN.Skip(1).ToArray());
                 return 0;
             }
-            catch (FaultException e)
+            catch (SqliteException e)
             {
                 pStError = e.Message;
                 return 1;
@@ -170,7 +162,7 @@ namespace KSoProbaWCF
                 {
                     Ejecutar("INSERT INTO " + ProviderName + " VALUES (" + string.Join(", ", fila.Select((v, i) => "@p" + (i + 1))) + ")", fila);
                 }
-                catch (FaultException e)
+                catch (SqliteException e)
                 {
                     ErrorCount++;
                     if (primerError == null) primerError = e.Message;
