@@ -11,7 +11,7 @@ namespace KSoProbaBD
     {
 
 
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
 
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
@@ -54,8 +54,8 @@ namespace KSoProbaBD
         object g_data_out;
         string g_Txterror;
 
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_servicio;
 
 
 
@@ -66,7 +66,7 @@ namespace KSoProbaBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
 
@@ -74,12 +74,12 @@ namespace KSoProbaBD
         /// <summary>
         /// Función para inicializar los objetos segun sea el entorno Appservers * SERVIDOR *
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_servicio = pStServicio;
 
-            com = new ServiceWrapper<ServiceReference.IKSoProbaWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKSoProbaWCF>(pStServidor, pStServicio).Channel;
 
         }
 
