@@ -255,8 +255,7 @@ namespace KSoProbaBD
 
             try
             {
-                object value = com.AS_DataRequest(ProviderName, argpa);
-                return value;
+                return com.AS_DataRequest(ProviderName, argpa);
 
             }
             catch (FaultException fault)
@@ -267,11 +266,7 @@ namespace KSoProbaBD
             {
                 InicializaServer();
 
-                object value;
-
-                value = com.AS_DataRequest(ProviderName, argpa);
-
-                return value;
+                return com.AS_DataRequest(ProviderName, argpa);
             }
             catch (TimeoutException fault)
             {
@@ -292,11 +287,7 @@ namespace KSoProbaBD
             try
             {
 
-                object value;
-
-                value = com.AS_GetProviderNames();
-
-                return value;
+                return com.AS_GetProviderNames();
 
             }
             catch (FaultException fault)
@@ -307,10 +298,7 @@ namespace KSoProbaBD
             {
                 InicializaServer();
 
-                object value;
-                value = com.AS_GetProviderNames();
-
-                return value;
+                return com.AS_GetProviderNames();
 
             }
             catch (TimeoutException fault)
@@ -333,10 +321,7 @@ namespace KSoProbaBD
             try
             {
 
-                object value;
-                value = com.AS_GetParams(ProviderName, ref OwnerData);
-
-                return value;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
 
             }
             catch (FaultException fault)
@@ -347,10 +332,7 @@ namespace KSoProbaBD
             {
                 InicializaServer();
 
-                object value;
-                value = com.AS_GetParams(ProviderName, ref OwnerData);
-
-                return value;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
 
             }
             catch (TimeoutException fault)
@@ -373,11 +355,7 @@ namespace KSoProbaBD
             try
             {
 
-                object value;
-
-                value = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-
-                return value;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
 
             }
             catch (FaultException fault)
@@ -387,11 +365,7 @@ namespace KSoProbaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object value;
-
-                value = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-
-                return value;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException fault)
             {
@@ -537,8 +511,7 @@ namespace KSoProbaBD
         {
             try
             {
-                DateTime fechaservidor = com.BuscarFechaServidor();
-                return fechaservidor;
+                return com.BuscarFechaServidor();
 
             }
             catch (FaultException fault)
@@ -642,9 +615,7 @@ namespace KSoProbaBD
             {
                 object[] param_in = (object[])pDataIN;
 
-                int respuesta = com.GenerarRMT(param_in);
-
-                return respuesta;
+                return com.GenerarRMT(param_in);
 
             }
             catch (FaultException fault)
